@@ -148,6 +148,7 @@ namespace Habanero.Licensing
         {
             licFileName = callingType.Assembly.GetName().Name;
             licFileDir = Path.GetDirectoryName(callingType.Assembly.Location);
+            SetAlternateLicensePath(null);
         }
 
 
@@ -194,7 +195,7 @@ namespace Habanero.Licensing
                 licInfo.SetLicensedTo(licensedTo);
                 licInfo.SetProduct((LicensedProductInformation.Parse(licensedProdString)));
                 licInfo.SetSerial(serial);
-                licInfo.SetValidUntil(validUntil != null ? (DateTime?) DateTime.Parse(validUntil) : null);
+                licInfo.SetValidUntil(validUntil != null ? (DateTime?) DateTime.ParseExact(validUntil, "dd/MM/yyyy", CultureInfo.InvariantCulture) : null);
                 licInfo.SetLicenseCode(licenseCode);
             }
 
@@ -297,7 +298,7 @@ namespace Habanero.Licensing
             string validUntilString = GetValidUntilString(lines);
             DateTime validUntil;
 
-            if (DateTime.TryParse(validUntilString, out validUntil))
+            if (DateTime.TryParseExact(validUntilString, "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out validUntil))
             {
                 DateTime end = validUntil;
                 DateTime now = DateTime.Now;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Habanero.Licensing
 {
@@ -45,7 +46,7 @@ namespace Habanero.Licensing
             str += "LicensedProd: " + Product.ToString() + Environment.NewLine;
             str += "Serial: " + Serial + Environment.NewLine;
             if (!String.IsNullOrWhiteSpace(LicensedTo)) str += "LicensedTo: " + LicensedTo + Environment.NewLine;
-            if (ValidUntil != null) str += "ValidUntil: " + ValidUntil + Environment.NewLine;
+            if (ValidUntil != null) str += "ValidUntil: " + ValidUntil.Value.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + Environment.NewLine;
             str += LicenseCode;
 
             return str;

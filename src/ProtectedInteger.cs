@@ -21,6 +21,12 @@ namespace Habanero.Licensing
         private long mystore;
         private long salt;
 
+        public ProtectedInteger(int value)
+        {
+            GenerateSalt();
+            Value = value;
+        }
+
         private void GenerateSalt()
         {
             Random saltGen = new Random();

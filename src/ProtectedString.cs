@@ -17,6 +17,13 @@ namespace Habanero.Licensing
 
         private long[] store;
         private long[] salt;
+
+        public ProtectedString(string value)
+        {
+            GenerateSalt();
+            Value = value;
+        }
+
         private void GenerateSalt() 
         {
             Random saltGen = new Random();

@@ -19,6 +19,12 @@ namespace Habanero.Licensing
             Build = new ProtectedString(build);
         }
 
+        // 0.0.0 with empty prerelease and build, for Parse to fill in
+        private VersionNumber()
+            : this(0, 0, 0, String.Empty, String.Empty)
+        {
+        }
+
         // convert to string
 
         public override string ToString()
