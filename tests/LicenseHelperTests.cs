@@ -5,7 +5,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using Habanero.Licensing;
 using Xunit;
 
 namespace Habanero.Licensing.Tests

@@ -1,4 +1,3 @@
-using Habanero.Licensing;
 using Xunit;
 
 namespace Habanero.Licensing.Tests
